@@ -162,6 +162,7 @@ namespace MatrixUpdate
         public const int CMD_MemoryExport = 0x66;
         public const int CMD_MemoryExportAck = 0x6A;
         public const int CMD_MemoryImport = 0x69;
+        public const int CMD_Restore_Factory = 0xE5;   // [0] 1: restore factory settings after the next image
 
         /// <summary>
         /// A DSP read fetches at most 256 bytes per segment.
