@@ -156,6 +156,7 @@ namespace MatrixUpdate
         {
             m_fileWareVer = new string[15];
             STRFirmares = new string[15];
+            FinalConst.STRFirmares.CopyTo(STRFirmares, 0);
             m_fileWareCheckSum = new byte[15];
 
             // m_updateFlag starts null and is created here, so resetUpdateFalg can index it.
