@@ -574,8 +574,8 @@ namespace MatrixUpdate
                     string fileToSave = saveDlg.FileName;
                     IOBinaryOperation.writeBinaryToFile(fileToSave, XCoreData.coreData.m_meoryRead);
                 }
-                exportBtn.IsEnabled = true;
             }
+            exportBtn.IsEnabled = true;
         }
 
         /// <summary>
@@ -886,6 +886,8 @@ namespace MatrixUpdate
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             m_MsgRecver.WndProc -= WindowMsg_recevierWndProc;
+            rclock.countDownEvent -= clockCountDown;
+            rclock.clockOverEvent -= clockOverProces;
             parentWindow.firmpro_Show = false;
 
             isBootMode = false;
@@ -1070,7 +1072,7 @@ namespace MatrixUpdate
 
         public string getFirmwareVerStr()
         {
-            return string.Format("\nDsp Ver: {1} Mcu Ver: {0}  McuII Ver: {2}",
+            return string.Format("\nDsp Ver: {0} Mcu Ver: {1}  McuII Ver: {2}",
                 XCoreData.coreData.m_fileWareVer[1],
                 XCoreData.coreData.m_fileWareVer[0], XCoreData.coreData.m_fileWareVer[2]);
 
@@ -1165,10 +1167,6 @@ namespace MatrixUpdate
                 try
                 {
                     load_fimwareFile(i, Update_Mode[i]);
-                    if (Update_Mode[i] && XCoreData.coreData.firmware_loaded[i] == true)
-                    {
-                        Load_Str = Load_Str + Environment.NewLine + gNumFiles();   // If the file does not exist, do not display it
-                    }
                     XCoreData.coreData.resetUpdateFalg();
                 }
                 catch (Exception ex)
@@ -1177,6 +1175,8 @@ namespace MatrixUpdate
                     MessageBox.Show(ex.ToString());
                 }
             }
+            if (Load_Success_Count > 0)
+                Load_Str = Load_Str + Environment.NewLine + gNumFiles();   // If no file was loaded, do not display it
         }
         private void imptMemoryBtn_Click(object sender, RoutedEventArgs e)
         {
