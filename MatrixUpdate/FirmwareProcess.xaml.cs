@@ -20,7 +20,7 @@ namespace MatrixUpdate
     public partial class FirmwareProcess : MetroWindow
     {
         //for sync window message with matrix
-        static readonly MessageReceiver m_MsgRecver = new MessageReceiver("FirmwareUpdateWindow", "FirmwareUpdateWindow");
+        static readonly MessageReceiver m_MsgRecver = new MessageReceiver(FinalConst.FirmwareUpdateClass, FinalConst.FirmwareUpdateClass);
         private const int DelayWaitTime = 60;   //60s
         private const int DELAYS = 3000;    //3000ms
         public static CDeviceInfo devtest = new CDeviceInfo();  //record device info
@@ -139,7 +139,7 @@ namespace MatrixUpdate
         /// <param name="e"></param>
         void WindowMsg_recevierWndProc(object sender, MessageEventArgs e)
         {
-            if (e.Message == 1026)//MCU
+            if (e.Message == FinalConst.USER_MSG_MCU_FirmwareUpdate)//MCU
             {
 #if DEBUG
                 System.Diagnostics.Debug.WriteLine("recevie MCU  Firmware Update");
@@ -150,7 +150,7 @@ namespace MatrixUpdate
 
                 switch (recvMsg.preWph)
                 {
-                    case 0x0300:
+                    case FinalConst.MSG_MCU_setProgresMax:
                         {
                             int maxProcess = recvMsg.preWpl;
 #if DEBUG
@@ -175,10 +175,10 @@ namespace MatrixUpdate
                                         addLog("Begin to update MCU firmware, wait...");
                                     }
                                 break;
-                                case 34:
+                                case FinalConst.AP_RD_100EX:
                                     addLog(String.Format("Begin to update {0} firmware, wait...",XCoreData.coreData.STRFirmares[7]));
                                     break;
-                                case 33:
+                                case FinalConst.AP_RVC_100D:
                                     addLog(String.Format("Begin to update {0} firmware, wait...", XCoreData.coreData.STRFirmares[8]));
                                     break;
                                 case 8:
@@ -198,7 +198,7 @@ namespace MatrixUpdate
                             }
                         }
                         break;
-                    case 0x0303:
+                    case FinalConst.MSG_DSP_setProgresMax:
                         {
                             int maxProcess = recvMsg.preWpl;
 #if DEBUG
@@ -211,7 +211,7 @@ namespace MatrixUpdate
 
                         }
                         break;
-                    case 0x0301:
+                    case FinalConst.MSG_Note_ProgresUpdate:
                         {
                             if (mcuLoopTimer.IsEnabled)//更新完一包回去之后，进度条再自动更新
                                 mcuLoopTimer.Stop();
@@ -224,7 +224,7 @@ namespace MatrixUpdate
                             updatePrecent(procressPos);
                         }
                         break;
-                    case 0x0302:
+                    case FinalConst.MSG_MCU_FinishUpdate:
                         {
                             updateBtn.IsEnabled = false;
                             pbar.Value = 0;
@@ -310,7 +310,7 @@ namespace MatrixUpdate
                                         }
                                     }
                                     break;
-                                case 34:
+                                case FinalConst.AP_RD_100EX:
                                     XCoreData.coreData.sendCMD_FINISH_PROGRAM();
                                     lbprecent.Text = String.Format("{0} firmware updated successfully....",XCoreData.coreData.STRFirmares[7]);
                                     addLog(String.Format("{0} firmware updated successfully....", XCoreData.coreData.STRFirmares[7]));
@@ -325,7 +325,7 @@ namespace MatrixUpdate
                                         }));
                                     }
                                     break;
-                                case 33:
+                                case FinalConst.AP_RVC_100D:
                                     XCoreData.coreData.sendCMD_FINISH_PROGRAM();
                                     lbprecent.Text = String.Format("{0} firmware updated successfully....", XCoreData.coreData.STRFirmares[8]);
                                     addLog(String.Format("{0} firmware updated successfully....", XCoreData.coreData.STRFirmares[8]));
@@ -403,7 +403,7 @@ namespace MatrixUpdate
                             }
                         }
                         break;
-                    case 0x0305:
+                    case FinalConst.MSG_DSP_FinishUpdate:
                         {
                             XCoreData.coreData.sendCMD_FINISH_PROGRAM();
                             pbar.Value = 0;
@@ -422,12 +422,12 @@ namespace MatrixUpdate
                             }
                         }
                         break;
-                    case 0x0310:
+                    case FinalConst.MSG_MCU1763_FinishUpdate:
                         {
 
                         }
                         break;
-                    case 0x0304:
+                    case FinalConst.MSG_DSP_ProgresUpdate:
                         {
 
                         }
@@ -437,14 +437,14 @@ namespace MatrixUpdate
                 }
 
             }
-            else if (e.Message == 1029)
+            else if (e.Message == FinalConst.USER_MSG_Memory_ReadWrite)
             {
                 var recvMsg = new COPYDATASTRUCT();
                 Type t = recvMsg.GetType();
                 recvMsg = (COPYDATASTRUCT)Marshal.PtrToStructure(e.lParam, t);
                 switch (recvMsg.preWph)
                 {
-                    case 0x0308:
+                    case FinalConst.MSG_Memory_Export:
                         {
                             int procressPos = recvMsg.preWpl;
                             updatePrecent(procressPos, exportLb);
@@ -459,7 +459,7 @@ namespace MatrixUpdate
                             }
                         }
                         break;
-                    case 0x0309:
+                    case FinalConst.MSG_Memory_Import:
                         {
                             int procressPos = recvMsg.preWpl;
                             updatePrecent(procressPos, importLb);
@@ -477,7 +477,7 @@ namespace MatrixUpdate
 
                 }
             }
-            else if (e.Message == 1025)//scan device
+            else if (e.Message == FinalConst.USER_MSG_Boot_Info)//scan device
             {
                 var recvMsg = new COPYDATASTRUCT();
                 Type t = recvMsg.GetType();
@@ -567,7 +567,7 @@ namespace MatrixUpdate
             {
                 Debug.WriteLine("you choose yes item to save");
                 saveDlg.InitialDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
-                saveDlg.Filter = "Memory File|*.Memy";
+                saveDlg.Filter = FinalConst.FILE_MEMORY_Filter;
                 saveDlg.OverwritePrompt = true;
                 if (saveDlg.ShowDialog() == true)
                 {
@@ -585,7 +585,7 @@ namespace MatrixUpdate
         /// <param name="lb"></param>
         public void updatePrecent(int index, Label lb)
         {
-            int size = 33;
+            int size = FinalConst.Memory_Max_Package;
             double per1 = (index + 1) / (double)(size);
             int per2 = (int)(per1 * 100);
             lb.Content = String.Format("{0}%", per2);
@@ -693,7 +693,7 @@ namespace MatrixUpdate
                         }
                     }
                     break;
-                case 34:
+                case FinalConst.AP_RD_100EX:
                     if ((currentWinDev.int_iFirmwareVersion >= 3 && XCoreData.coreData.firmware_loaded[11])
                         || (currentWinDev.int_iFirmwareVersion < 3 && XCoreData.coreData.firmware_loaded[12]))
                     {
@@ -701,7 +701,7 @@ namespace MatrixUpdate
                         mcuLoopTimer.Start();
                     }
                     break;
-                case 33:
+                case FinalConst.AP_RVC_100D:
                     if ((currentWinDev.int_iFirmwareVersion >= 5 && XCoreData.coreData.firmware_loaded[13])
                     || (currentWinDev.int_iFirmwareVersion < 5 && XCoreData.coreData.firmware_loaded[14]))
                     {
@@ -794,7 +794,7 @@ namespace MatrixUpdate
                             seg = XCoreData.coreData.firmware_segment[5];
                     }
                     break;
-                case 34:
+                case FinalConst.AP_RD_100EX:
                     if (XCoreData.coreData.firmware_loaded[11] &&
                         (currentWinDev.int_iFirmwareVersion >= 3))
                     {
@@ -814,7 +814,7 @@ namespace MatrixUpdate
                     }
 
                     break;
-                case 33:
+                case FinalConst.AP_RVC_100D:
                     if (XCoreData.coreData.firmware_loaded[13] &&
                         currentWinDev.int_iFirmwareVersion >= 5)
                     {
@@ -938,7 +938,7 @@ namespace MatrixUpdate
             if (fileLen > 0)
             {
                 XCoreData.coreData.clearMemoryRead();
-                if (File.Exists(filepath) && fileLen == 99660)
+                if (File.Exists(filepath) && fileLen == FinalConst.Memory_Max_Package * FinalConst.Meory_Per_Packeg_len)
                 {
                     XCoreData.coreData.m_meoryRead = IOBinaryOperation.readBinaryFile(filepath, fileLen);
                     ret = true;
@@ -1013,7 +1013,7 @@ namespace MatrixUpdate
             System.Diagnostics.Debug.WriteLine("load memory from local");
 #endif
             openDlg.InitialDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
-            openDlg.Filter = "Memory File|*.Memy";
+            openDlg.Filter = FinalConst.FILE_MEMORY_Filter;
             openDlg.CheckFileExists = true;
             if (openDlg.ShowDialog() == true)
             {
@@ -1089,7 +1089,7 @@ namespace MatrixUpdate
         {
             Load_Str = "";
             Load_Success_Count = 0;
-            bool[] Update_Mode = new bool[15];
+            bool[] Update_Mode = new bool[FinalConst.MaxFileWareNum];
             if (currentWinDev.AppID == 6)
             {
                 Update_Mode[6] = true;
@@ -1124,7 +1124,7 @@ namespace MatrixUpdate
                 Update_Mode[0] = true;
                 Update_Mode[5] = true;
                 Update_Mode[3] = true;
-                if (currentWinDev.AppID == 33)
+                if (currentWinDev.AppID == FinalConst.AP_RVC_100D)
                 {
                     Update_Mode[6] = true;
                     Update_Mode[8] = true;
@@ -1148,7 +1148,7 @@ namespace MatrixUpdate
                     else
                         Update_Mode[7] = true;
                 }
-                else if (currentWinDev.AppID == 34)
+                else if (currentWinDev.AppID == FinalConst.AP_RD_100EX)
                 {
                     Update_Mode[6] = true;
                     Update_Mode[8] = true;
@@ -1162,7 +1162,7 @@ namespace MatrixUpdate
                 }
             }
 
-            for (int i = 0; i < 15; i++)
+            for (int i = 0; i < FinalConst.MaxFileWareNum; i++)
             {
                 try
                 {

@@ -38,7 +38,7 @@ namespace MatrixUpdate
         public void clearMemoryRead()
         {
             // Clears all 33 blocks of 3020 bytes, 99660 in total.
-            Array.Clear(m_meoryRead, 0, 33 * 3020);
+            Array.Clear(m_meoryRead, 0, FinalConst.Memory_Max_Package * FinalConst.Meory_Per_Packeg_len);
         }
 
         public byte[] m_updateFlag = null;
@@ -70,16 +70,16 @@ namespace MatrixUpdate
                 index = 0;
             }
         }
-        public String[] FIRMWARE_Files = new string[15];
-        public byte[] dspReadStatus = new byte[322];
+        public String[] FIRMWARE_Files = new string[FinalConst.MaxFileWareNum];
+        public byte[] dspReadStatus = new byte[FinalConst.MAX_DSP_Package];
         /// <summary>
         /// 322 slots of 256 bytes, 82432 in all, the size that cxhDSP_readData clears.
         /// </summary>
-        public byte[] m_dspRead = new byte[322 * 256]; // max size is(328*255) then we use 322 package 
-        public byte[] m_meoryRead = new byte[33 * 3020];
-        public byte[][] m_fileWare = new byte[15][];
-        public int[] firmware_segment = new int[15];
-        public bool[] firmware_loaded = new bool[15];
+        public byte[] m_dspRead = new byte[FinalConst.MAX_DSP_Package * FinalConst.MAX_DSP_Read_OneSeg]; // max size is(328*255) then we use 322 package 
+        public byte[] m_meoryRead = new byte[FinalConst.Memory_Max_Package * FinalConst.Meory_Per_Packeg_len];
+        public byte[][] m_fileWare = new byte[FinalConst.MaxFileWareNum][];
+        public int[] firmware_segment = new int[FinalConst.MaxFileWareNum];
+        public bool[] firmware_loaded = new bool[FinalConst.MaxFileWareNum];
         public int index = 0;
         public bool m_fileWareIsCheck = false;
         public ushort A8APP_ID = 6;
@@ -88,16 +88,16 @@ namespace MatrixUpdate
         public void pushDspData_toExport(List<byte> mdata)
         {
 
-            if (mdata.Count >= 13 + 256) // P_P_P_P_P : 11, 12   Num_Num : 13 14
+            if (mdata.Count >= FinalConst.DSP_Header_index_begin + FinalConst.MAX_DSP_Read_OneSeg) // P_P_P_P_P : 11, 12   Num_Num : 13 14
             {
                 // Slot number is byte 11 times 100 plus byte 12, e.g. 3 and 21 give slot 321.
                 int pos = mdata[11] * 100 + mdata[12];
 
                 // Only slots 0 to 321 fit; other packets are dropped. This does not set
                 // dspReadStatus.
-                if (pos * 256 + 256 <= m_dspRead.Length)
+                if (pos * FinalConst.MAX_DSP_Read_OneSeg + FinalConst.MAX_DSP_Read_OneSeg <= m_dspRead.Length)
                 {
-                    mdata.CopyTo(13, m_dspRead, pos * 256, 256);
+                    mdata.CopyTo(FinalConst.DSP_Header_index_begin, m_dspRead, pos * FinalConst.MAX_DSP_Read_OneSeg, FinalConst.MAX_DSP_Read_OneSeg);
                 }
             }
         }
@@ -106,16 +106,16 @@ namespace MatrixUpdate
 
             // Only packets of exactly 3020 bytes with block number below 33 are kept. The whole
             // packet, header included, goes to offset block * 3020.
-            if ((mdata.Count == 3020) && (mdata[11] < 33))
+            if ((mdata.Count == FinalConst.Meory_Per_Packeg_len) && (mdata[11] < FinalConst.Memory_Max_Package))
             {
                 int m = mdata[11];
-                mdata.CopyTo(0, m_meoryRead, m * 3020, 3020);
+                mdata.CopyTo(0, m_meoryRead, m * FinalConst.Meory_Per_Packeg_len, FinalConst.Meory_Per_Packeg_len);
             }
         }
         public void cxhDSP_readData()
         {
-            Array.Clear(dspReadStatus, 0, 322);
-            Array.Clear(m_dspRead, 0, 82432);
+            Array.Clear(dspReadStatus, 0, FinalConst.MAX_DSP_Package);
+            Array.Clear(m_dspRead, 0, FinalConst.MAX_DSP_Package * FinalConst.MAX_DSP_Read_OneSeg);
         }
         /// <summary>
         /// True only when all 322 slots have been marked received.
@@ -125,7 +125,7 @@ namespace MatrixUpdate
             bool isFinished = true;
 
 
-            for (int i = 0; i < 322; i++)
+            for (int i = 0; i < FinalConst.MAX_DSP_Package; i++)
             {
                 if (dspReadStatus[i] == 0)
                 {
@@ -140,13 +140,13 @@ namespace MatrixUpdate
         public void iReciveDspFirmware_withPindex(int index) {
 
             // Out-of-range slot numbers are ignored.
-            if (index >= 0 && index < 322)
+            if (index >= 0 && index < FinalConst.MAX_DSP_Package)
                 dspReadStatus[index] = 1;
         }
 
         public void resetUpdateFalg()
         {
-            for (int i = 0; i < 15; i++)
+            for (int i = 0; i < FinalConst.MaxFileWareNum; i++)
             {
                 m_updateFlag[i] = 0;
             }
@@ -154,20 +154,20 @@ namespace MatrixUpdate
 
         private void createFirmwareData()
         {
-            m_fileWareVer = new string[15];
-            STRFirmares = new string[15];
+            m_fileWareVer = new string[FinalConst.MaxFileWareNum];
+            STRFirmares = new string[FinalConst.MaxFileWareNum];
             FinalConst.STRFirmares.CopyTo(STRFirmares, 0);
-            m_fileWareCheckSum = new byte[15];
+            m_fileWareCheckSum = new byte[FinalConst.MaxFileWareNum];
 
             // m_updateFlag starts null and is created here, so resetUpdateFalg can index it.
             if (m_updateFlag == null)
-                m_updateFlag = new byte[15];
+                m_updateFlag = new byte[FinalConst.MaxFileWareNum];
 
             if (firmware_segment == null)
-                firmware_segment = new int[15];
+                firmware_segment = new int[FinalConst.MaxFileWareNum];
 
             if (firmware_loaded == null)
-                firmware_loaded = new bool[15];
+                firmware_loaded = new bool[FinalConst.MaxFileWareNum];
         }
 
         /// <summary>
@@ -180,8 +180,8 @@ namespace MatrixUpdate
             if (index < 0)
                 m = 0;
 
-            byte[] data = new byte[1024];
-            Array.Copy(m_fileWare[flag], m*1024, data, 0, 1024);
+            byte[] data = new byte[FinalConst.Firmware_Max_len];
+            Array.Copy(m_fileWare[flag], m*FinalConst.Firmware_Max_len, data, 0, FinalConst.Firmware_Max_len);
 
             return data;
         }
@@ -201,7 +201,7 @@ namespace MatrixUpdate
             byte defauleValue = 0xff;
             // The buffer is filled with 0xFF, so bytes the file data does not overwrite read as
             // 0xFF.
-            int seglen = CommLibrary.IOBinaryOperation.calcDataSegments_fromFileLen(len) * 1024;
+            int seglen = CommLibrary.IOBinaryOperation.calcDataSegments_fromFileLen(len) * FinalConst.Firmware_Max_len;
            
             System.Diagnostics.Debug.WriteLine("new array length is : {0} -----------------------------",seglen);
             m_fileWare[flag] = new byte[seglen];
