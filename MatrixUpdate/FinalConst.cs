@@ -5,7 +5,7 @@ namespace MatrixUpdate
     public class FinalConst
     {
         /// <summary>
-        /// The device address is held process-wide in this mutable static.
+        /// The address of the chosen network card, which the UDP connection binds to.
         /// </summary>
         public static string ip;
 

@@ -144,9 +144,7 @@ namespace MatrixUpdate
 #if DEBUG
                 System.Diagnostics.Debug.WriteLine("recevie MCU  Firmware Update");
 #endif
-                var recvMsg = new COPYDATASTRUCT();
-                Type t = recvMsg.GetType();
-                recvMsg = (COPYDATASTRUCT)Marshal.PtrToStructure(e.lParam, t);
+                var recvMsg = (COPYDATASTRUCT)Marshal.PtrToStructure(e.lParam, typeof(COPYDATASTRUCT));
 
                 switch (recvMsg.preWph)
                 {
@@ -439,9 +437,7 @@ namespace MatrixUpdate
             }
             else if (e.Message == FinalConst.USER_MSG_Memory_ReadWrite)
             {
-                var recvMsg = new COPYDATASTRUCT();
-                Type t = recvMsg.GetType();
-                recvMsg = (COPYDATASTRUCT)Marshal.PtrToStructure(e.lParam, t);
+                var recvMsg = (COPYDATASTRUCT)Marshal.PtrToStructure(e.lParam, typeof(COPYDATASTRUCT));
                 switch (recvMsg.preWph)
                 {
                     case FinalConst.MSG_Memory_Export:
@@ -479,9 +475,7 @@ namespace MatrixUpdate
             }
             else if (e.Message == FinalConst.USER_MSG_Boot_Info)//scan device
             {
-                var recvMsg = new COPYDATASTRUCT();
-                Type t = recvMsg.GetType();
-                recvMsg = (COPYDATASTRUCT)Marshal.PtrToStructure(e.lParam, t);
+                var recvMsg = (COPYDATASTRUCT)Marshal.PtrToStructure(e.lParam, typeof(COPYDATASTRUCT));
                 rclock.StopClock();
 #if DEBUG
                 Debug.WriteLine("Scan new device id " + XCoreData.coreData.Device_ID);
@@ -542,8 +536,6 @@ namespace MatrixUpdate
                 //reset dev id 
                 XCoreData.coreData.setDevID1763(XCoreData.coreData.Device_ID);
                 XCoreData.coreData.Device_ID = XCoreData.coreData.devid1763;
-                ushort app = XCoreData.coreData.APP_ID;
-                ushort id = XCoreData.coreData.devid1763;
 
                 if (XCoreData.coreData.Device_ID != 0x1080)
                     XCoreData.coreData.sendCMD_GotoReset();
@@ -1191,7 +1183,6 @@ namespace MatrixUpdate
 
         private void logbox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            TextBox tb = sender as TextBox;
         }
 
         private void MetroWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)

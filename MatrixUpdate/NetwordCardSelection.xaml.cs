@@ -71,7 +71,7 @@ namespace MatrixUpdate
             }
         }
 
-        private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void okBtn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             new MainWindow().Show();
 
@@ -81,7 +81,7 @@ namespace MatrixUpdate
                
         }
 
-        private void Button_Click_1(object sender, System.Windows.RoutedEventArgs e)
+        private void refreshBtn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             multiNetwork.SearchNetwork();
         }

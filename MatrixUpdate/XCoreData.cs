@@ -263,7 +263,7 @@ namespace MatrixUpdate
             CMDSender.sendCMD_MCU_FirmwareUpdate(m_Client, index, data, APP_ID, Device_ID);
         }
 
-        public void sendCMD_DSP_GotoRest(int  index, int flag, int sgN)
+        public void sendCMD_DSP_GotoRest(int app, int id, int sgN)
         {
 
             CMDSender.sendCMD_DSP_GotoRest(m_Client, APP_ID, Device_ID, sgN);

@@ -10,9 +10,7 @@ namespace MatrixUpdate
         /// </summary>
         public static SolidColorBrush brushFromRGB(byte r, byte g, byte b) {
             Color c1 = Color.FromArgb(255, r, g, b);
-            SolidColorBrush ret = new SolidColorBrush(c1);
-
-            return ret;
+            return new SolidColorBrush(c1);
         }
         public enum LED_Status
         {

@@ -11,12 +11,12 @@ namespace MatrixUpdate
         public FirstWindow()
         {
             InitializeComponent();
-            var theme = ThemeManager.Accents.First(x => x.Name == "Blue");
+            var accent = ThemeManager.Accents.First(x => x.Name == "Blue");
 
-            var style = ThemeManager.GetAppTheme("BaseDark");
+            var theme = ThemeManager.GetAppTheme("BaseDark");
             ThemeManager.ChangeAppStyle(Application.Current,
-                                theme,
-                                style);
+                                accent,
+                                theme);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
